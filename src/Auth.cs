@@ -17,6 +17,20 @@ namespace MenuTester
         }
     }
 
+    public class Store
+    {
+        public int    Id   { get; }
+        public string Code { get; }
+        public string Name { get; }
+
+        public Store(int id, string code, string name)
+        {
+            Id   = id;
+            Code = code;
+            Name = name;
+        }
+    }
+
     public class FranchiseeMenu
     {
         public int    Id     { get; }

@@ -195,7 +195,7 @@ namespace MenuTester
         private bool ImageNeedsWrite(ImageManifest manifest, string file, string expectedHash)
         {
             // A file absent from disk always needs writing, whatever the manifest says about it.
-            if (!File.Exists(Path.Join(imagesDir, file)))
+            if (!File.Exists(Path.Combine(imagesDir, file)))
             {
                 return true;
             }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Data.SQLite;
-using System.Text.Json;
 using RestSharp;
 
 namespace MenuTester;
@@ -61,13 +60,13 @@ public partial class MainForm : Form
             // retries it.
             if (downloaded.TryGetValue(desired[file], out var bytes))
             {
-                File.WriteAllBytes(Path.Join(imagesDir, file), bytes);
+                File.WriteAllBytes(Path.Combine(imagesDir, file), bytes);
                 manifest.Images[file] = desired[file];
             }
         }
         foreach (var file in toDelete)
         {
-            var path = Path.Join(imagesDir, file);
+            var path = Path.Combine(imagesDir, file);
             if (File.Exists(path))
                 File.Delete(path);
             manifest.Images.Remove(file);
@@ -90,7 +89,7 @@ public partial class MainForm : Form
 
         foreach (var destinationName in totemImagesByHash[imageHash])
         {
-            var destinationPath = Path.Join(imagesDir, destinationName);
+            var destinationPath = Path.Combine(imagesDir, destinationName);
             // Destination names come from the catalog and may contain ".." or rooted paths;
             // anything resolving outside imagesDir is skipped.
             if (!IsInsideFolder(imagesDir, destinationPath))
@@ -106,7 +105,7 @@ public partial class MainForm : Form
     {
         var baseFull = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
         // The trailing separator stops a sibling such as "images2" from matching "images".
-        var prefix = Path.EndsInDirectorySeparator(baseFull) ? baseFull : baseFull + Path.DirectorySeparatorChar;
+        var prefix = baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseFull : baseFull + Path.DirectorySeparatorChar;
         var full = Path.GetFullPath(path);
         return full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
     }

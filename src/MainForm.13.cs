@@ -168,11 +168,11 @@ namespace MenuTester
             {
                 // The loop stops only when Read returns 0, because a single read may return fewer
                 // bytes than the entry holds.
-                int bytesRead = entryStream.Read(buffer);
+                int bytesRead = entryStream.Read(buffer, 0, buffer.Length);
                 while (bytesRead > 0)
                 {
                     ms.Write(buffer, 0, bytesRead);
-                    bytesRead = entryStream.Read(buffer);
+                    bytesRead = entryStream.Read(buffer, 0, buffer.Length);
                 }
                 File.WriteAllBytes(Path.Combine(loaderDir, zipEntry.Name), ms.ToArray());
             }
@@ -188,7 +188,7 @@ namespace MenuTester
             string fullPath = Path.GetFullPath(path);
             // The trailing separator stops a sibling such as "bundles2" from passing the prefix
             // test for "bundles".
-            string basePrefix = Path.EndsInDirectorySeparator(baseDir) ? baseDir : baseDir + Path.DirectorySeparatorChar;
+            string basePrefix = baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseDir : baseDir + Path.DirectorySeparatorChar;
             // The bundles directory itself counts as inside, for entries sitting directly under
             // server/bundles.
             return fullPath.Equals(baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase)

@@ -1,5 +1,4 @@
 using Microsoft.CSharp.RuntimeBinder;
-using MenuTester.Properties;
 using System;
 using System.Windows.Forms;
 using System.Xml;

@@ -132,7 +132,7 @@ namespace MenuTester
         {
             worker.ReportProgress(90, "Preenchendo tabelas com valores padrão");
 
-            using (SQLiteConnection connection = new SQLiteConnection(@"Data Source=" + Path.Join(databasesDir, @"product.db")))
+            using (SQLiteConnection connection = new SQLiteConnection(@"Data Source=" + Path.Combine(databasesDir, @"product.db")))
             {
                 connection.Open();
                 SQLiteTransaction transaction = connection.BeginTransaction();

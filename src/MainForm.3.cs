@@ -170,11 +170,11 @@ namespace MenuTester
                         {
                             using (MemoryStream memStream = new MemoryStream())
                             {
-                                int bytesRead = extractedStream.Read(buffer);
+                                int bytesRead = extractedStream.Read(buffer, 0, buffer.Length);
                                 while (bytesRead > 0)
                                 {
                                     memStream.Write(buffer, 0, bytesRead);
-                                    bytesRead = extractedStream.Read(buffer);
+                                    bytesRead = extractedStream.Read(buffer, 0, buffer.Length);
                                 }
                                 // entry.Name drops any folder path, so entries are flattened.
                                 // Entries with the same name overwrite each other, and the last

@@ -26,7 +26,7 @@ namespace MenuTester
           // A reply with a code takes precedence: the stores and options shapes below are only
           // checked when code is absent.
           if (preConditionResult.code != null) {
-              var values = string.Join('\n', preConditionResult.values);
+              var values = string.Join("\n", preConditionResult.values);
               if (preConditionResult.code == "Product with part code auto generate") {
                   throw new Exception("Os seguintos produtos possuem part codes inválidos:\n" + values);
               }

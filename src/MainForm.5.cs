@@ -99,7 +99,7 @@ namespace MenuTester
 
             var productImageFiles = ReadProductImageHashes();
             var navigationImageFiles = ReadNavigationImageHashes();
-            var totemConfigPath = Path.Join(bundlesDir, "internalorder", "totemConfig.json");
+            var totemConfigPath = Path.Combine(bundlesDir, "internalorder", "totemConfig.json");
 
             // Old totem images are removed before the new media is fetched and the configuration
             // is written.
@@ -135,7 +135,7 @@ namespace MenuTester
         {
             var result = new Dictionary<string, List<int>>();
 
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Join(databasesDir, "product.db")))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(databasesDir, "product.db")))
             {
                 connection.Open();
                 using (var command = connection.CreateCommand())
@@ -147,8 +147,8 @@ namespace MenuTester
                         {
                             // The ID column is read as a 32-bit integer; a non-integer value makes
                             // GetInt32 throw.
-                            var entityId = reader.GetInt32(entityIdColumn);
-                            var imageFile = reader.GetString("CustomParamValue");
+                            var entityId = reader.GetInt32(reader.GetOrdinal(entityIdColumn));
+                            var imageFile = reader.GetString(reader.GetOrdinal("CustomParamValue"));
 
                             if (!result.ContainsKey(imageFile))
                             {

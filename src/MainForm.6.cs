@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Dynamic;
 using System.Collections.Generic;
-using MenuTester.TotemConfig;
 using System.Drawing.Imaging;
 using RestSharp.Extensions;
 using RestSharp.Authenticators;

@@ -388,7 +388,6 @@ namespace MenuTester
             this.PerformLayout();
         }
 
-        private const int MaxConcurrentImageDownloads = 20;
         private System.Windows.Forms.TextBox txtClientCode;
         private System.Windows.Forms.Label lbClientCode;
         private System.Windows.Forms.Label lbEnvironment;

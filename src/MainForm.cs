@@ -11,8 +11,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Windows.Forms;
 using MenuTester.models;
 using MenuTester.models.response;
@@ -63,37 +61,6 @@ namespace MenuTester
         private int totalImagesToDownload;
         private readonly object imageDownloadLock = new object();
         private const string SuiImagesPrefix = "/sui/images/";
-
-        private IContainer components;
-        private TextBox txtClientCode;
-        private Label lbClientCode;
-        private Label lbEnvironment;
-        private ComboBox cmbEnvironment;
-        private ToolTip toolTipClientCode;
-        private TextBox txtUsername;
-        private TextBox txtPassword;
-        private Label lbUsername;
-        private Label lbPassword;
-        private CheckBox cbSaveCredentials;
-        private Button btRemoveCredentials;
-        private Button btStart;
-        private Label lbStatus;
-        private ProgressBar progressBar;
-        private Button btStop;
-        private Button btAuthenticate;
-        private ComboBox comboStores;
-        private PictureBox pictureBox1;
-        private ComboBox comboFranchiseeMenus;
-        private RadioButton rbPos;
-        private RadioButton rbTotem;
-        private RadioButton rbPosDelivery;
-        private RadioButton rbMobilePos;
-        private Button btOpenUi;
-        private PictureBox pbPosStopped;
-        private PictureBox pbPosStarted;
-        private ComboBox cmbMenus;
-        private Button btGetMenus;
-        private ComboBox cmbPos;
 
         public MainForm()
         {
@@ -583,7 +550,7 @@ namespace MenuTester
             return $"https://{clientCode}.{backofficePrefix}";
         }
 
-        private string GetChromeExecutablePath() => Path.Join(baseDir, "chrome", "chrome.exe");
+        private string GetChromeExecutablePath() => Path.Combine(baseDir, "chrome", "chrome.exe");
 
         private void AuthenticateWithOidc()
         {
@@ -626,6 +593,6 @@ namespace MenuTester
             }
         }
 
-        private string GetSavedCredentialsFileName() => Path.Join(baseDir, ".savedCredentials");
+        private string GetSavedCredentialsFileName() => Path.Combine(baseDir, ".savedCredentials");
     }
 }

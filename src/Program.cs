@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.ComponentModel;
 using Microsoft.VisualBasic;
-using System.Reflection.Metadata;
 using System.Data.SQLite;
 using System.Text;
 using RestSharp;
@@ -196,7 +195,7 @@ public partial class MainForm : Form
         
         foreach (string db in individualDatabases)
         {
-            string dbPath = Path.Join(databasesDir, db);
+            string dbPath = Path.Combine(databasesDir, db);
             if (File.Exists(dbPath))
                 File.Delete(dbPath);
         }
@@ -223,7 +222,7 @@ public partial class MainForm : Form
 
     private void AddDatabaseUsers()
     {
-        string connectionString = $"Data Source={Path.Join(databasesDir, "users.db")}";
+        string connectionString = $"Data Source={Path.Combine(databasesDir, "users.db")}";
         using (var connection = new SQLiteConnection(connectionString))
         {
             connection.Open();
@@ -296,7 +295,7 @@ public partial class MainForm : Form
 
     private void CleanDatabases()
     {
-        string connectionString = $"Data Source={Path.Join(databasesDir, "posctrl.db")}";
+        string connectionString = $"Data Source={Path.Combine(databasesDir, "posctrl.db")}";
         using (var connection = new SQLiteConnection(connectionString))
         {
             connection.Open();
@@ -445,21 +444,21 @@ public partial class MainForm : Form
     {
         AppLogger.Info("Starting hv.exe process");
         hvProcess = new Process();
-        string batDir = Path.Join(baseDir, "bin");
-        string pythonDir = Path.Join(baseDir, "python");
-        string serverDataDir = Path.Join(Path.Join(baseDir, "data"), "server");
-        hvProcess.StartInfo.FileName = Path.Join(batDir, "hv.exe");
+        string batDir = Path.Combine(baseDir, "bin");
+        string pythonDir = Path.Combine(baseDir, "python");
+        string serverDataDir = Path.Combine(Path.Combine(baseDir, "data"), "server");
+        hvProcess.StartInfo.FileName = Path.Combine(batDir, "hv.exe");
         hvProcess.StartInfo.CreateNoWindow = true;
         // Set environment variables
-        List<string> paths = new List<string> { pythonDir, Path.Join(pythonDir, "bin"), Path.Join(pythonDir, "lib"), Environment.GetEnvironmentVariable("PATH") };
+        List<string> paths = new List<string> { pythonDir, Path.Combine(pythonDir, "bin"), Path.Combine(pythonDir, "lib"), Environment.GetEnvironmentVariable("PATH") };
         // The bundled Python folders go in front of the inherited PATH, so they are found before
         // any system-wide install.
-        hvProcess.StartInfo.EnvironmentVariables["PATH"] = String.Join(';', paths);
+        hvProcess.StartInfo.EnvironmentVariables["PATH"] = String.Join(Path.PathSeparator.ToString(), paths);
         hvProcess.StartInfo.EnvironmentVariables["DEBUG"] = "TRUE";
         hvProcess.StartInfo.EnvironmentVariables["PYTHONHOME"] = pythonDir;
-        hvProcess.StartInfo.EnvironmentVariables["DATADIR"] = Path.Join(baseDir, "data");
-        hvProcess.StartInfo.EnvironmentVariables["HVLOGFILE"] = Path.Join(serverDataDir, "logs", "hv.log");
-        hvProcess.StartInfo.WorkingDirectory = Path.Join(batDir);
+        hvProcess.StartInfo.EnvironmentVariables["DATADIR"] = Path.Combine(baseDir, "data");
+        hvProcess.StartInfo.EnvironmentVariables["HVLOGFILE"] = Path.Combine(serverDataDir, "logs", "hv.log");
+        hvProcess.StartInfo.WorkingDirectory = Path.Combine(batDir);
         // The data path is quoted so that a base folder containing spaces stays a single argument.
         hvProcess.StartInfo.Arguments = $"--service --data \"{serverDataDir}\"";
         hvProcess.Start();
@@ -515,7 +514,7 @@ public partial class MainForm : Form
         // Close any previous Chrome window we started
         chromeProcess?.Kill(entireProcessTree: true);
 
-        string chromeExe = Path.Join(baseDir, "chrome", "chrome.exe");
+        string chromeExe = Path.Combine(baseDir, "chrome", "chrome.exe");
         // Fresh profile per launch to avoid shared disk cache conflicts between sessions
         string profileDir = PrepareFreshChromeProfile();
         // A 1-byte disk cache keeps each page load fetching current menu content from the local
@@ -566,5 +565,15 @@ public partial class MainForm : Form
     {
         progressBar.Value = e.ProgressPercentage;
         lbStatus.Text = (string)e.UserState;
+    }
+}
+
+internal static class Program
+{
+    [STAThread]
+    private static void Main()
+    {
+        Application.EnableVisualStyles();
+        Application.Run(new MainForm());
     }
 }
