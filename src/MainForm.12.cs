@@ -72,7 +72,9 @@ namespace MenuTester
 
             foreach(var file in filesToBeDeleted)
             {
-                string fileFullPath = Path.Combine(htdocsDir, file);
+                // The names are rooted at the web root ("/sui/images/..."), so the leading separator is
+                // dropped to keep Path.Combine from discarding htdocsDir.
+                string fileFullPath = Path.Combine(htdocsDir, file.TrimStart('/'));
                 // Names come from the JSON file, so a name like "..\x" could resolve outside
                 // htdocsDir; such entries are skipped rather than deleted.
                 if (IsInsideDirectory(htdocsDir, fileFullPath) && File.Exists(fileFullPath))

@@ -144,11 +144,12 @@ namespace MenuTester
 
         private string ExtractBundleEntry(ZipArchiveEntry zipEntry, Stream entryStream, byte[] buffer)
         {
-            // Zip entry names use '/', but Path.GetDirectoryName on Windows returns '\'
+            // Zip entry names use '/', but Path.GetDirectoryName returns the platform's
             // separators, so the prefix is stripped in that form. For
             // "server/bundles/posctrl/a.cfg" this gives "posctrl", and the final path is
             // bundlesDir\posctrl.
-            string loaderDir = Path.GetDirectoryName(zipEntry.FullName).Replace("server\\bundles\\", "");
+            string bundlesPrefix = Path.Combine("server", "bundles") + Path.DirectorySeparatorChar;
+            string loaderDir = Path.GetDirectoryName(zipEntry.FullName).Replace(bundlesPrefix, "");
             loaderDir = Path.Combine(this.bundlesDir, loaderDir);
 
             // Entry names can carry ".." segments, which would point the written file outside

@@ -27,8 +27,8 @@ namespace MenuTester
             }
 
             // Replaces any existing banner image list.
-            totemConfig["banner"]["images"] = images;
-            totemConfig["banner"]["changeTime"] = totemMedia.banner.changeTime;
+            totemConfig.banner["images"] = images;
+            totemConfig.banner["changeTime"] = totemMedia.banner.changeTime;
         }
     }
 }

@@ -449,6 +449,8 @@ public partial class MainForm : Form
         string serverDataDir = Path.Combine(Path.Combine(baseDir, "data"), "server");
         hvProcess.StartInfo.FileName = Path.Combine(batDir, "hv.exe");
         hvProcess.StartInfo.CreateNoWindow = true;
+        // Environment variables are only passed to a process started without the shell.
+        hvProcess.StartInfo.UseShellExecute = false;
         // Set environment variables
         List<string> paths = new List<string> { pythonDir, Path.Combine(pythonDir, "bin"), Path.Combine(pythonDir, "lib"), Environment.GetEnvironmentVariable("PATH") };
         // The bundled Python folders go in front of the inherited PATH, so they are found before

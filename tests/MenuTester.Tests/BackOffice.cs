@@ -13,19 +13,21 @@ static class BackOffice
 
     public static string Start()
     {
-        if (process != null) return Url;
+        if (process != null || Listening()) return Url;
         var dir = AppDriver.ExeDir;
         while (!Directory.Exists(Path.Combine(dir, "stubs", "backoffice"))) dir = Path.GetDirectoryName(dir);
         var project = Path.Combine(dir, "stubs", "backoffice");
         Run("dotnet", $"build -v q \"{project}\"").WaitForExit();
         process = Run("dotnet", $"\"{Path.Combine(project, "bin", "Debug", "net10.0", "backoffice.dll")}\" --urls {Url}");
         AppDomain.CurrentDomain.ProcessExit += (s, e) => process.Kill();
-        AppDriver.WaitFor(() =>
-        {
-            try { using (new TcpClient("127.0.0.1", 5081)) return true; }
-            catch (SocketException) { return false; }
-        });
+        AppDriver.WaitFor(Listening);
         return Url;
+    }
+
+    private static bool Listening()
+    {
+        try { using (new TcpClient("127.0.0.1", 5081)) return true; }
+        catch (SocketException) { return false; }
     }
 
     private static Process Run(string file, string arguments) =>
