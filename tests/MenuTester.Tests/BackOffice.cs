@@ -2,9 +2,15 @@ using System.Diagnostics;
 using MenuTester;
 using System.Net.Sockets;
 
+/// <summary>The tests share one collection, so the back office stand-in ends after the last of them.</summary>
+[CollectionDefinition("App")]
+public class AppCollection : ICollectionFixture<AppCollection>, IDisposable
+{
+    public void Dispose() => BackOffice.Stop();
+}
+
 /// <summary>
-/// Starts the back office stand-in (stubs/backoffice) once for the test run, on 127.0.0.1:5081,
-/// and ends it when the run ends.
+/// Starts the back office stand-in (stubs/backoffice) once for the test run, on 127.0.0.1:5081.
 /// </summary>
 static class BackOffice
 {
@@ -19,9 +25,14 @@ static class BackOffice
         var project = Path.Combine(dir, "stubs", "backoffice");
         Run("dotnet", $"build -v q \"{project}\"").WaitForExit();
         process = Run("dotnet", $"\"{Path.Combine(project, "bin", "Debug", "net10.0", "backoffice.dll")}\" --urls {Url}");
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => process.Kill();
         AppDriver.WaitFor(Listening);
         return Url;
+    }
+
+    public static void Stop()
+    {
+        process?.Kill();
+        process = null;
     }
 
     private static bool Listening()

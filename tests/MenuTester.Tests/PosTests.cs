@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Xml;
 using MenuTester;
 
+[Collection("App")]
 public class PosTests
 {
     private static readonly string ServerDir = Path.Combine(AppDriver.MiniPosDir, "data", "server");
@@ -105,7 +106,7 @@ public class PosTests
             Assert.Contains("\"changeTime\":5", Bundle("internalorder/totemConfig.json"));
             Assert.True(File.Exists(Path.Combine(ServerDir, "htdocs", "pos", "ScreenLayout.xml")));
 
-            Assert.True(PortInUse());
+            AppDriver.WaitFor(PortInUse, 10000);
             var tills = AppDriver.Get<ComboBox>(form, "cmbPos");
             Assert.Equal(new[] { 1, 2 }, tills.Items.Cast<KeyValuePair<int, List<string>>>().Select(t => t.Key));
         }

@@ -1,5 +1,6 @@
 using MenuTester;
 
+[Collection("App")]
 public class SignInTests
 {
     private static List<string> Texts(ComboBox combo) => combo.Items.Cast<object>().Select(combo.GetItemText).ToList();

@@ -2,6 +2,7 @@ using MenuTester;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+[Collection("App")]
 public class StartupTests
 {
     [Fact]
