@@ -61,6 +61,7 @@ namespace MenuTester
         private int totalImagesToDownload;
         private readonly object imageDownloadLock = new object();
         private const string SuiImagesPrefix = "/sui/images/";
+        private RadioButton rbPosDelivery;
 
         public MainForm()
         {
