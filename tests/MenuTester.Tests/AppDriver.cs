@@ -65,6 +65,12 @@ static class AppDriver
 
     public static void Click(object form, string button) => Get<Button>(form, button).PerformClick();
 
+    public static bool Listening(int port)
+    {
+        try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; }
+        catch (System.Net.Sockets.SocketException) { return false; }
+    }
+
     /// <summary>Pumps the form's messages until the condition holds.</summary>
     public static void WaitFor(Func<bool> condition, int timeoutMs = 60000)
     {

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using MenuTester;
-using System.Net.Sockets;
 
 /// <summary>The tests share one collection, so the back office stand-in ends after the last of them.</summary>
 [CollectionDefinition("App")]
@@ -35,11 +34,7 @@ static class BackOffice
         process = null;
     }
 
-    private static bool Listening()
-    {
-        try { using (new TcpClient("127.0.0.1", 5081)) return true; }
-        catch (SocketException) { return false; }
-    }
+    private static bool Listening() => AppDriver.Listening(5081);
 
     private static Process Run(string file, string arguments) =>
         Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });

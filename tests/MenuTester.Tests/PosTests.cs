@@ -65,11 +65,7 @@ public class PosTests
         return xml.SelectSingleNode(xpath)?.InnerText;
     }
 
-    public static bool PortInUse()
-    {
-        try { using (new TcpClient("127.0.0.1", 8080)) return true; }
-        catch (SocketException) { return false; }
-    }
+    public static bool PortInUse() => AppDriver.Listening(8080);
 
     [Fact]
     public void StartPreparesAndRunsTheTestPos()
