@@ -112,11 +112,16 @@ namespace MenuTester
             // Clean bundles directory
             CleanBundlesDirectory();
 
-            // Extract and process bundles
-            ExtractAndProcessBundles(zipData);
-
-            // Restore totemConfig.json
-            RestoreTotemConfig(totemConfigBackup);
+            try
+            {
+                // Extract and process bundles
+                ExtractAndProcessBundles(zipData);
+            }
+            finally
+            {
+                // Restore totemConfig.json, also when extraction fails
+                RestoreTotemConfig(totemConfigBackup);
+            }
 
             AppLogger.Info("Store loaders extracted and processed successfully");
             worker.ReportProgress(80, "Descompactando configurações da loja");

@@ -43,7 +43,7 @@ namespace MenuTester
                     Console.WriteLine(zipEntry.FullName);
                     if (IsElectronicPaymentLoaderEntry(zipEntry)) {
                         ExtractElectronicPaymentLoader(zipEntry);
-                    } else if (zipEntry.FullName.StartsWith("server/bundles") && !dirs2avoid.Any(zipEntry.FullName.Contains)) {
+                    } else if (zipEntry.FullName.StartsWith("server/bundles") && zipEntry.Name != "" && !dirs2avoid.Any(zipEntry.FullName.Contains)) {
                         using (Stream entryStream = zipEntry.Open()) {
                             // The raw bytes are written first. ProcessBundleEntry then reopens the
                             // entry and may overwrite the same file with an adapted copy.
@@ -145,11 +145,12 @@ namespace MenuTester
         private string ExtractBundleEntry(ZipArchiveEntry zipEntry, Stream entryStream, byte[] buffer)
         {
             // Zip entry names use '/', but Path.GetDirectoryName returns the platform's
-            // separators, so the prefix is stripped in that form. For
-            // "server/bundles/posctrl/a.cfg" this gives "posctrl", and the final path is
-            // bundlesDir\posctrl.
+            // separators, so the prefix is stripped in that form, with a separator appended to the
+            // directory name. For "server/bundles/posctrl/a.cfg" this gives "posctrl\", and the
+            // final path is bundlesDir\posctrl\; an entry directly under server/bundles goes to
+            // bundlesDir.
             string bundlesPrefix = Path.Combine("server", "bundles") + Path.DirectorySeparatorChar;
-            string loaderDir = Path.GetDirectoryName(zipEntry.FullName).Replace(bundlesPrefix, "");
+            string loaderDir = (Path.GetDirectoryName(zipEntry.FullName) + Path.DirectorySeparatorChar).Replace(bundlesPrefix, "");
             loaderDir = Path.Combine(this.bundlesDir, loaderDir);
 
             // Entry names can carry ".." segments, which would point the written file outside

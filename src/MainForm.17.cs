@@ -63,16 +63,20 @@ namespace MenuTester
             this.EnableAuthFields();
             this.EnableStores();
 
-            // If the worker threw, reading e.Result raises the stored exception, and the button
-            // re-enables below are skipped.
-            if (!loginAccess.HierarchyId.HasValue)
+            // If the worker threw, its error is shown and e.Result is not read, since reading it
+            // would raise the stored exception.
+            if (e.Error != null)
+            {
+                AppLogger.Error("Get menus failed", e.Error);
+                MessageBox.Show(e.Error.Message, @"ERRO", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            else if (!loginAccess.HierarchyId.HasValue)
             {
                 var result = e.Result as ArrayList;
                 this.cmbMenus.Items.Clear();
                 this.cmbMenus.Items.AddRange(result.ToArray());
-                // Setting index 0 on an empty list throws, so this expects at least one menu or
-                // campaign.
-                this.cmbMenus.SelectedIndex = 0;
+                // With no menu or campaign nothing is selected.
+                this.cmbMenus.SelectedIndex = result.Count > 0 ? 0 : -1;
                 this.cmbMenus.Enabled = true;
             }
             else

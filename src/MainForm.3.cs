@@ -178,10 +178,11 @@ namespace MenuTester
                                 }
                                 // entry.Name drops any folder path, so entries are flattened.
                                 // Entries with the same name overwrite each other, and the last
-                                // one wins. Existing files are always replaced.
+                                // one wins. Existing files are always replaced. A folder entry has
+                                // an empty name and writes nothing.
                                 if (entry.Name == "ScreenLayout.xml")
                                     System.IO.File.WriteAllBytes(Path.Combine(posUiDir, entry.Name), memStream.ToArray());
-                                else
+                                else if (entry.Name != "")
                                     System.IO.File.WriteAllBytes(Path.Combine(databasesDir, entry.Name), memStream.ToArray());
                             }
                         }

@@ -179,6 +179,9 @@ namespace MenuTester
             btStart.Enabled = false;
             lbStatus.ForeColor = defaultLabelColor;
             lbStatus.Text = "";
+            // A new login is posted even while the previous token is still valid, since the client
+            // code, user or password may have changed.
+            accessToken = null;
             // Store and menu lists are cleared before a new login so no selection from the
             // previous client code can be started.
             comboStores.Items.Clear();
@@ -320,6 +323,8 @@ namespace MenuTester
             progressBar.Value = 0;
             progressBar.Style = ProgressBarStyle.Blocks;
             btAuthenticate.Enabled = true;
+            // The click disabled Stop; a POS that is still running can be stopped again.
+            btStop.Enabled = pbPosStarted.Visible;
             lbStatus.ForeColor = defaultLabelColor;
             lbStatus.Text = "";
             if (e.Error != null)
@@ -333,9 +338,8 @@ namespace MenuTester
             var result = e.Result as LoginAccess;
             comboStores.Items.Clear();
             comboStores.Items.AddRange(result.Stores.ToArray());
-            // Setting SelectedIndex to 0 throws when Stores is empty. The exception escapes this
-            // handler because it runs after the worker has finished.
-            comboStores.SelectedIndex = 0;
+            // With no stores nothing is selected, and Start asks for a store.
+            comboStores.SelectedIndex = result.Stores.Count > 0 ? 0 : -1;
             comboStores.Enabled = true;
 
             comboFranchiseeMenus.Items.Clear();
@@ -343,7 +347,7 @@ namespace MenuTester
             {
                 comboFranchiseeMenus.Items.AddRange(result.FranchiseeMenus.ToArray());
                 // The same applies to an empty FranchiseeMenus list.
-                comboFranchiseeMenus.SelectedIndex = 0;
+                comboFranchiseeMenus.SelectedIndex = result.FranchiseeMenus.Count > 0 ? 0 : -1;
                 comboFranchiseeMenus.Enabled = true;
                 comboFranchiseeMenus.Visible = true;
                 // Start is enabled only on the franchisee path. The other path first needs menus
@@ -459,15 +463,18 @@ namespace MenuTester
                 rbMobilePos.Enabled = true;
                 btOpenUi.Enabled = true;
                 cmbPos.Enabled = true;
-                // Bind the POS list only when nothing is selected and totem mode is off. After a
-                // restart this keeps the user's current selection.
-                if (cmbPos.SelectedIndex == -1 && !rbTotem.Checked)
+                // Bind the POS list of this run, the totem list when totem mode is on. After a
+                // restart the user's current selection is kept while that POS is still listed.
+                var selectedPos = cmbPos.SelectedItem as KeyValuePair<int, List<string>>?;
+                var posSaleTypes = rbTotem.Checked ? totemPosSaleTypes : allPosSaleTypes;
+                cmbPos.DisplayMember = "Key";
+                cmbPos.ValueMember = "Value";
+                // The lists are SortedDictionaries, so entries appear ordered by posId, with Key
+                // shown and Value bound.
+                cmbPos.DataSource = new BindingSource(posSaleTypes, null);
+                if (selectedPos.HasValue && posSaleTypes.ContainsKey(selectedPos.Value.Key))
                 {
-                    cmbPos.DisplayMember = "Key";
-                    cmbPos.ValueMember = "Value";
-                    // allPosSaleTypes is a SortedDictionary, so entries appear ordered by posId,
-                    // with Key shown and Value bound.
-                    cmbPos.DataSource = new BindingSource(allPosSaleTypes, null);
+                    cmbPos.SelectedIndex = posSaleTypes.Keys.ToList().IndexOf(selectedPos.Value.Key);
                 }
                 // Totem mode becomes available only when this run found at least one totem POS.
                 if (totemPosSaleTypes.Any())

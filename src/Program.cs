@@ -263,10 +263,9 @@ public partial class MainForm : Form
                             command.ExecuteNonQuery();
                         }
 
-                        // An id that appears in both the regular and the totem maps is inserted
-                        // twice, and it may fail on a duplicate key. If it does, the whole
-                        // transaction is rolled back.
-                        foreach (int userId in totemPosSaleTypes.Keys.ToList()) // for totem
+                        // An id that appears in both the regular and the totem maps was inserted
+                        // above, so it is skipped here.
+                        foreach (int userId in totemPosSaleTypes.Keys.Except(allPosSaleTypes.Keys).ToList()) // for totem
                         {
                             command.Parameters.AddWithValue("@UserId", userId);
                             command.Parameters.AddWithValue("@UserName", userId); ;

@@ -70,8 +70,11 @@ app.MapGet("/panel/franchiseeMenu", (HttpContext ctx) =>
 
 app.MapGet("/panel/menuVersion/draft", (HttpContext ctx) =>
 {
-    if (User(ctx) == null) return Results.StatusCode(401);
-    object Of(string kind) => data["menus"]!.AsArray().Where(m => (string)m!["kind"] == kind)
+    var user = User(ctx);
+    if (user == null) return Results.StatusCode(401);
+    // Drafts are made for the user's stores: a user with no stores has none.
+    var mine = user["stores"]!.AsArray().Count > 0;
+    object Of(string kind) => data["menus"]!.AsArray().Where(m => mine && (string)m!["kind"] == kind)
         .Select(m => new { id = (int)m["id"], name = (string)m["name"], endIn = (string)m["endIn"] });
     return Results.Json(new { menus = Of("menu"), campaigns = Of("campaign") });
 });
@@ -150,7 +153,11 @@ app.MapGet("/global/storeConfig/{store}", (HttpContext ctx, string store) =>
 {
     if (User(ctx) == null) return Results.StatusCode(401);
     var found = StoreByCode(store);
-    return found == null ? Results.NotFound() : Quoted(302, SaveFile("storeconfig.zip", BuildStoreConfigZip(found)));
+    if (found == null) return Results.NotFound();
+    var zip = BuildStoreConfigZip(found);
+    // A store whose configuration is broken sends its archive cut short.
+    if (found["brokenConfig"] is JsonNode broken && (bool)broken) zip = zip[..(zip.Length / 2)];
+    return Quoted(302, SaveFile("storeconfig.zip", zip));
 });
 
 app.MapGet("/.well-known/openid-configuration", (HttpContext ctx) =>
@@ -190,13 +197,21 @@ string SaveFile(string name, byte[] bytes)
 byte[] Zip(Action<ZipArchive> fill)
 {
     using var ms = new MemoryStream();
-    using (var zip = new ZipArchive(ms, ZipArchiveMode.Create)) fill(zip);
+    using (var zip = new ZipArchive(ms, ZipArchiveMode.Update)) fill(zip);
     return ms.ToArray();
+}
+
+// Each folder on the path gets its own entry before its first file, as zip tools write them.
+Stream AddFile(ZipArchive zip, string name)
+{
+    for (var i = name.IndexOf('/'); i > 0; i = name.IndexOf('/', i + 1))
+        if (zip.GetEntry(name[..(i + 1)]) == null) zip.CreateEntry(name[..(i + 1)]);
+    return zip.CreateEntry(name).Open();
 }
 
 void AddEntry(ZipArchive zip, string name, string text)
 {
-    using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+    using var writer = new StreamWriter(AddFile(zip, name));
     writer.Write(text);
 }
 
@@ -239,8 +254,8 @@ byte[] BuildMenuZip(JsonNode store, JsonNode menu)
         + "</ScreenLayout>";
     return Zip(zip =>
     {
-        using (var entry = zip.CreateEntry("product.db").Open()) entry.Write(dbBytes);
-        AddEntry(zip, "ScreenLayout.xml", layout);
+        using (var entry = AddFile(zip, "menu/product.db")) entry.Write(dbBytes);
+        AddEntry(zip, "menu/ScreenLayout.xml", layout);
     });
 }
 
@@ -279,6 +294,7 @@ byte[] BuildStoreConfigZip(JsonNode store) => Zip(zip =>
     AddEntry(zip, $"{dir}posctrl/posSaleTypeNavigation.json",
         JsonSerializer.Serialize(Navigations(store).Select(n => new { POSId = n.PosId, n.SaleType, n.NavId })));
     AddEntry(zip, $"{dir}storecfg/store.cfg", $"<config>{Key("StoreCode", (string)store["code"])}</config>");
+    AddEntry(zip, $"{dir}store.txt", (string)store["code"]);
 });
 
 class Job(JsonNode store, JsonNode menu)

@@ -99,8 +99,15 @@ static class AppDriver
             box.Close();
         };
         timer.Start();
-        action();
-        WaitFor(() => text != null, timeoutMs);
+        try
+        {
+            action();
+            WaitFor(() => text != null, timeoutMs);
+        }
+        finally
+        {
+            timer.Stop();
+        }
         return text;
     }
 }

@@ -96,6 +96,7 @@ public class PosTests
             Assert.Equal("True", Loader("sat/sat.cfg", "//key[@name='IsFake']/string"));
             Assert.Equal("127.0.0.1", Loader("internalorder/internalorder.cfg", "//key[@name='Host']/string"));
             Assert.False(Directory.Exists(Path.Combine(ServerDir, "bundles", "storecfg")));
+            Assert.Equal("LJ001", Bundle("store.txt"));
 
             foreach (var image in new[] { "PRT00001001.png", "PRT00001003.png", "NAV00000002.png", "totem_welcome.png", "totem_banner1.png", "totem_credit.png" })
                 Assert.True(File.Exists(Path.Combine(ImagesDir, image)), image);
@@ -124,10 +125,13 @@ public class PosTests
             File.WriteAllText(oldTotemImage, "old");
             File.WriteAllText(Path.Combine(ServerDir, "bundles", "internalorder", "totemConfig.json"),
                 "{\"images\": {\"old\": \"/sui/images/totem_old.png\"}}");
+            var tills = AppDriver.Get<ComboBox>(form, "cmbPos");
+            tills.SelectedIndex = 1;
             AppDriver.Click(form, "btStop");
             PressStart(form);
             Assert.Equal(written, File.GetLastWriteTimeUtc(fries));
             Assert.False(File.Exists(oldTotemImage));
+            Assert.Equal(2, ((KeyValuePair<int, List<string>>)tills.SelectedItem).Key);
 
             AppDriver.Click(form, "btStop");
             SelectAgain(form, "Shopping Norte", "Black Friday");
@@ -137,6 +141,11 @@ public class PosTests
             Assert.False(File.Exists(fries));
             Assert.True(File.Exists(Path.Combine(ImagesDir, "PRT00001001.png")));
             Assert.True(AppDriver.Get<Button>(form, "btStop").Enabled);
+
+            AppDriver.Click(form, "btStop");
+            SelectAgain(form, "Aeroporto", "Cardápio Principal");
+            PressStart(form);
+            Assert.Equal(new[] { 1 }, tills.Items.Cast<KeyValuePair<int, List<string>>>().Select(t => t.Key));
         }
         finally
         {
@@ -170,6 +179,18 @@ public class PosTests
     }
 
     [Fact]
+    public void BrokenStoreConfigKeepsTheTotemConfig()
+    {
+        var totemConfig = Path.Combine(ServerDir, "bundles", "internalorder", "totemConfig.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(totemConfig));
+        File.WriteAllText(totemConfig, "{\"languages\": [\"pt-BR\"]}");
+
+        Assert.NotEmpty(StartError("Rodoviária", "Cardápio Principal"));
+        Assert.Equal("{\"languages\": [\"pt-BR\"]}", File.ReadAllText(totemConfig));
+        Assert.False(PortInUse());
+    }
+
+    [Fact]
     public void BusyPort8080IsReported()
     {
         var listener = new TcpListener(System.Net.IPAddress.Loopback, 8080);
@@ -186,7 +207,7 @@ public class PosTests
     }
 
     [Fact]
-    public void LoaderXmlGivesTillPodAndSaleTypes()
+    public void LoaderXmlGivesTillPodAndSaleTypesAndSeedsEachTillOnce()
     {
         using var form = AppDriver.Open();
         var xml = new XmlDocument();
@@ -203,6 +224,12 @@ public class PosTests
             AppDriver.Call(form, "FillSaleTypesFromLoaderFile", stream, "posctrl_POS12.cfg");
         Assert.True(AppDriver.Get<SortedDictionary<int, List<string>>>(form, "totemPosSaleTypes").ContainsKey(12));
         Assert.Empty(AppDriver.Get<SortedDictionary<int, List<string>>>(form, "allPosSaleTypes"));
+
+        // A till that one loader names as a totem and another as a regular POS is seeded once.
+        using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml.OuterXml.Replace("TT", "FL"))))
+            AppDriver.Call(form, "FillSaleTypesFromLoaderFile", stream, "posctrl_POS12.cfg");
+        AppDriver.Call(form, "AddDatabaseUsers");
+        Assert.Equal(new long[] { 12 }, Column("users.db", "SELECT UserId FROM Users"));
 
         var noPos = new XmlDocument();
         noPos.LoadXml("<config><group name=\"Other\"/></config>");

@@ -73,7 +73,7 @@ public class ScreenTests
         AppDriver.Click(form, "btAuthenticate");
         AppDriver.WaitFor(() => AppDriver.Get<Button>(form, "btAuthenticate").Enabled);
 
-        Assert.Equal(4, AppDriver.Get<ComboBox>(form, "comboStores").Items.Count);
+        Assert.Equal(5, AppDriver.Get<ComboBox>(form, "comboStores").Items.Count);
         Assert.True(AppDriver.Get<Button>(form, "btGetMenus").Visible);
     }
 

@@ -33,6 +33,35 @@ public class SignInTests
     }
 
     [Fact]
+    public void SigningInAgainChecksTheNewPassword()
+    {
+        using var form = BackOffice.SignIn("gerente", "gerente123");
+        AppDriver.Get<TextBox>(form, "txtPassword").Text = "errada";
+
+        Assert.Equal("Erro de autenticação. Usuário e senha estão corretos?",
+            AppDriver.MessageBoxText(() => AppDriver.Click(form, "btAuthenticate")));
+    }
+
+    [Fact]
+    public void SignInWithNoStoresMenusOrFranchiseeMenusLeavesTheChoiceToStart()
+    {
+        using (var form = BackOffice.SignIn("novato", "novato123"))
+        {
+            Assert.Empty(AppDriver.Get<ComboBox>(form, "comboStores").Items);
+            var menus = AppDriver.Get<ComboBox>(form, "cmbMenus");
+            AppDriver.Click(form, "btGetMenus");
+            AppDriver.WaitFor(() => menus.Enabled);
+            Assert.Empty(menus.Items);
+            Assert.Equal("Selecione uma loja", AppDriver.MessageBoxText(() => AppDriver.Click(form, "btStart")));
+        }
+        using (var form = BackOffice.SignIn("franqueada", "franquia456"))
+        {
+            Assert.Empty(AppDriver.Get<ComboBox>(form, "comboFranchiseeMenus").Items);
+            Assert.Equal("Selecione um menu de franqueado", AppDriver.MessageBoxText(() => AppDriver.Click(form, "btStart")));
+        }
+    }
+
+    [Fact]
     public void SavedCredentialsAreEncryptedPrefilledAndRemoved()
     {
         var file = Path.Combine(AppDriver.MiniPosDir, ".savedCredentials");
@@ -58,6 +87,18 @@ public class SignInTests
         AppDriver.WaitFor(() => menus.Enabled);
 
         Assert.Equal(new[] { "Menu - Cardápio Principal", "Campanha - Black Friday", "Campanha - Natal" }, Texts(menus));
+        Assert.True(AppDriver.Get<Button>(form, "btStart").Enabled);
+    }
+
+    [Fact]
+    public void GetMenusErrorIsShownAndTheButtonsComeBack()
+    {
+        using var form = BackOffice.SignIn("gerente", "gerente123");
+        AppDriver.Set(form, "accessToken", "revogado");
+
+        Assert.Equal("Erro interno solicitando menus.",
+            AppDriver.MessageBoxText(() => AppDriver.Click(form, "btGetMenus")));
+        Assert.True(AppDriver.Get<Button>(form, "btGetMenus").Enabled);
         Assert.True(AppDriver.Get<Button>(form, "btStart").Enabled);
     }
 }
