@@ -463,18 +463,18 @@ namespace MenuTester
                 rbMobilePos.Enabled = true;
                 btOpenUi.Enabled = true;
                 cmbPos.Enabled = true;
-                // Bind the POS list of this run, the totem list when totem mode is on. After a
+                // Bind the POS list of this run, as the totem option does when it changes. After a
                 // restart the user's current selection is kept while that POS is still listed.
-                var selectedPos = cmbPos.SelectedItem as KeyValuePair<int, List<string>>?;
-                var posSaleTypes = rbTotem.Checked ? totemPosSaleTypes : allPosSaleTypes;
+                var selectedPosId = (cmbPos.SelectedItem as KeyValuePair<int, List<string>>?)?.Key;
                 cmbPos.DisplayMember = "Key";
                 cmbPos.ValueMember = "Value";
                 // The lists are SortedDictionaries, so entries appear ordered by posId, with Key
                 // shown and Value bound.
-                cmbPos.DataSource = new BindingSource(posSaleTypes, null);
-                if (selectedPos.HasValue && posSaleTypes.ContainsKey(selectedPos.Value.Key))
+                rbTotem_CheckedChanged(rbTotem, EventArgs.Empty);
+                var selectedIndex = cmbPos.Items.Cast<KeyValuePair<int, List<string>>>().ToList().FindIndex(p => p.Key == selectedPosId);
+                if (selectedIndex >= 0)
                 {
-                    cmbPos.SelectedIndex = posSaleTypes.Keys.ToList().IndexOf(selectedPos.Value.Key);
+                    cmbPos.SelectedIndex = selectedIndex;
                 }
                 // Totem mode becomes available only when this run found at least one totem POS.
                 if (totemPosSaleTypes.Any())
